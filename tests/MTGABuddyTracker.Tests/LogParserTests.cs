@@ -37,14 +37,14 @@ namespace MTGABuddyTracker.Tests
             "{\"InternalEventName\":\"" + eventName + "\",\"CourseDeckSummary\":{" + (deckId == null ? "" : "\"DeckId\":\"" + deckId + "\"") + "},"
             + "\"CardPool\":[7,8]," + counts + "\"JumpStart\":{\"PacketsChosen\":[" + Packets(chosen) + "],\"CurrentChoices\":[" + Packets(offered) + "]}}";
 
-        static string Join(string stamp, string course) => Entry(stamp, "EventJoin", "{\"Course\":" + course + "}");
+        static string Join(string stamp, string course, string response = "EventJoin") => Entry(stamp, response, "{\"Course\":" + course + "}");
 
         [Fact]
         public void Decks_AreFilteredAndLaterFilesReplaceEarlierSnapshots()
         {
             // Le fichier de janvier 2026 vient avant celui de décembre 2025 par le nom, après par la date.
             var root = Install("Logs",
-                Log("01-02-2026 10.00.00"), Entry(After, "EventClaimPrize", "{\"Course\":" + Course("Jump_In_2025", "A", "\"CurrentWins\":2,\"CurrentLosses\":3,", "P1 P2", "") + "}"),
+                Log("01-02-2026 10.00.00"), Join(After, Course("Jump_In_2025", "A", "\"CurrentWins\":2,\"CurrentLosses\":3,", "P1 P2", ""), "EventClaimPrize"),
                 Log("12-01-2025 10.00.00"), Entry(After, "EventGetCoursesV2", "{\"Courses\":["
                     + Course("Jump_In_2025", "A", "\"CurrentWins\":1,", "P1", "P2") + ","
                     + Course("MWM_JumpIn_Alchemy", "B", "", "P3", "") + ","
@@ -120,10 +120,11 @@ namespace MTGABuddyTracker.Tests
                 Console.SetOut(console);
             }
 
-            Assert.Contains("Deck A : 2 victoire(s), 1 défaite(s)", output.ToString());
-            Assert.Contains("paquets : P1, P2", output.ToString());
-            Assert.Contains("Deck B : 0 victoire(s), 0 défaite(s)", output.ToString());
-            Assert.Contains("Paquets vus : P1, P2, P3", output.ToString());
+            var printed = output.ToString();
+            Assert.Contains("Deck A : 2 victoire(s), 1 défaite(s)", printed);
+            Assert.Contains("paquets : P1, P2", printed);
+            Assert.Contains("Deck B : 0 victoire(s), 0 défaite(s)", printed);
+            Assert.Contains("Paquets vus : P1, P2, P3", printed);
         }
     }
 }
