@@ -2,6 +2,7 @@ using MTGABuddyTracker.Properties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -62,8 +63,17 @@ namespace MTGABuddyTracker
 
                     // pour chaque fichier
                     // Le lire Ligne par ligne
-                    var lines = File.ReadAllLines(file.FileName);
-                    for (int i = 0; i < lines.Length; i++)
+                    // Ouvert en partage d'écriture : le jeu peut encore écrire dans son log courant.
+                    var lines = new List<string>();
+                    using (var reader = new StreamReader(new FileStream(file.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    {
+                        string line;
+                        while ((line = reader.ReadLine()) != null)
+                        {
+                            lines.Add(line);
+                        }
+                    }
+                    for (int i = 0; i < lines.Count; i++)
                     {
                         if (lines[i].Contains("[UnityCrossThreadLogger]"))
                         {
@@ -73,15 +83,15 @@ namespace MTGABuddyTracker
                             {
                                 // The response name is on the next line and its JSON on the one
                                 // after; the i + 2 check keeps that read in bounds.
-                                if ((i + 2) < lines.Length && lines[i + 1].StartsWith("<== EventGetCoursesV2"))
+                                if ((i + 2) < lines.Count && lines[i + 1].StartsWith("<== EventGetCoursesV2"))
                                 {
                                     ParseEventGetCoursesV2(lines[i + 2], currentDateTime);
                                 }
-                                else if ((i + 2) < lines.Length && lines[i + 1].StartsWith("<== EventJoin"))
+                                else if ((i + 2) < lines.Count && lines[i + 1].StartsWith("<== EventJoin"))
                                 {
                                     ParseEventJoin(lines[i + 2], currentDateTime);
                                 }
-                                else if ((i + 2) < lines.Length && lines[i + 1].StartsWith("<== EventClaimPrize"))
+                                else if ((i + 2) < lines.Count && lines[i + 1].StartsWith("<== EventClaimPrize"))
                                 {
                                     ParseEventClaimPrize(lines[i + 2], currentDateTime);
                                 }
@@ -186,7 +196,7 @@ namespace MTGABuddyTracker
 
             if (match.Success)
             {
-                return DateTime.ParseExact(match.Groups[1].Value, "dd/MM/yyyy HH:mm:ss", null);
+                return DateTime.ParseExact(match.Groups[1].Value, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             }
 
             // MinValue marks a line with no timestamp.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace MTGABuddyTracker
 {
@@ -23,7 +24,7 @@ namespace MTGABuddyTracker
 
             foreach (var deck in logInfo.decks.Values)
             {
-                Console.WriteLine($"Deck {deck.DeckId} : {deck.Wins} victoire(s), {deck.Losses} défaite(s), le {deck.LogDateTime:yyyy-MM-dd HH:mm:ss} UTC, paquets : {string.Join(", ", deck.Packets)}");
+                Console.WriteLine($"Deck {deck.DeckId} : {deck.Wins} victoire(s), {deck.Losses} défaite(s), le {deck.LogDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)} UTC, paquets : {string.Join(", ", deck.Packets)}");
                 Console.WriteLine("    Cartes : " + string.Join(", ", deck.CardPool));
             }
 

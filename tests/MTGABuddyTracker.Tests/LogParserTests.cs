@@ -1,5 +1,6 @@
 using MTGABuddyTracker.Properties;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -108,9 +109,13 @@ namespace MTGABuddyTracker.Tests
             var root = Install("Logs", Log("07-15-2025 10.00.00"),
                 Join(After, Course("Jump_In_2025", "A", "\"CurrentWins\":2,\"CurrentLosses\":1,", "P1 P2", ""))
                 + Join(After, Course("MWM_JumpIn_X", "B", "", "P3", "")));
+            var time = new DateTime(2025, 7, 15, 12, 0, 0).ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             var output = new StringWriter();
             var console = Console.Out;
+            var culture = CultureInfo.CurrentCulture;
             Console.SetOut(output);
+            // Une culture au calendrier non grégorien ne change ni la lecture ni l'affichage des dates.
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
             try
             {
                 Program.Main(new[] { root });
@@ -118,10 +123,11 @@ namespace MTGABuddyTracker.Tests
             finally
             {
                 Console.SetOut(console);
+                CultureInfo.CurrentCulture = culture;
             }
 
             var printed = output.ToString();
-            Assert.Contains("Deck A : 2 victoire(s), 1 défaite(s)", printed);
+            Assert.Contains("Deck A : 2 victoire(s), 1 défaite(s), le " + time + " UTC", printed);
             Assert.Contains("paquets : P1, P2", printed);
             Assert.Contains("Deck B : 0 victoire(s), 0 défaite(s)", printed);
             Assert.Contains("Paquets vus : P1, P2, P3", printed);
