@@ -16,12 +16,12 @@ namespace MTGABuddyTracker
     /// </summary>
     class LogParser
     {
-        private string processFilePath;
+        private string installFolder;
         LogInfo logInfo = new LogInfo();
 
-        public LogParser(string processFilePath)
+        public LogParser(string installFolder)
         {
-            this.processFilePath = processFilePath;
+            this.installFolder = installFolder;
         }
 
         // === PARSEUR D'EVENEMENT ===
@@ -33,11 +33,11 @@ namespace MTGABuddyTracker
                 DateTime since = new DateTime(2025, 06, 10, 16, 00, 00, DateTimeKind.Utc);
                 // Stays default(DateTime), and is saved that way, when no log file name parses.
                 DateTime lastLogDate = new DateTime();
-                var logsFolder = Path.Combine(processFilePath, "MTGA_Data", "Logs", "Logs");
+                var logsFolder = Path.Combine(installFolder, "MTGA_Data", "Logs", "Logs");
                 // The "Issue Report" folder is only used when the "Logs" folder is absent.
                 if (!Directory.Exists(logsFolder))
                 {
-                    logsFolder = Path.Combine(processFilePath, "MTGA_Data", "Logs", "Issue Report");
+                    logsFolder = Path.Combine(installFolder, "MTGA_Data", "Logs", "Issue Report");
 
                     if (!Directory.Exists(logsFolder))
                     {
