@@ -42,7 +42,7 @@ namespace MTGABuddyTracker
                     if (!Directory.Exists(logsFolder))
                     {
                         // Returns null, not an empty LogInfo, when neither folder exists.
-                        return default;
+                        return null;
                     }
                 }
 
